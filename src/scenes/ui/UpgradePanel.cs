@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using AutoPewPew.resources;
 using AutoPewPew.scenes.player;
-using AutoPewPew.scenes.weapons;
 using Godot;
 using Godot.Collections;
 
