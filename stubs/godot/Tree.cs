@@ -58,11 +58,11 @@ public class Node
 
     public T GetNodeOrNull<T>(string path) where T : class
     {
-        if (path.StartsWith('%')) return (T)(object)FindInScene(path[1..]);
+        if (path.StartsWith('%')) return FindInScene(path[1..]) as T;
         Node node = this;
         foreach (var name in path.Split('/'))
             node = node?.Children.FirstOrDefault(c => c.Name == name);
-        return (T)(object)node;
+        return node as T;
     }
 
     // A unique name is looked up in this node's own scene: nodes of the game's own classes are scenes of their own.
