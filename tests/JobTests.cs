@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using AutoPewPew.resources;
 using AutoPewPew.scenes.bullet;
 using AutoPewPew.scenes.coin;
 using AutoPewPew.scenes.enemy;
@@ -127,6 +128,11 @@ public class JobTests
         Assert.Equal(3, Player.CoinsCollected);
         _host.Run("wait 0.5");
         Assert.Equal(4, Player.CoinsCollected);
+
+        Player.SetProperty(UpgradeProperty.MagnetStrength, 60f);
+        world.KillEnemy(new Vector2(50, 0), 0, Coin.CoinType.Bronze);
+        _host.Run("wait 1");
+        Assert.Equal(5, Player.CoinsCollected);
     }
 
     [Fact]

@@ -224,6 +224,7 @@ namespace AutoPewPew.scenes.player
                     break;
                 case resources.UpgradeProperty.MagnetStrength:
                     MagnetStrength = Convert.ToSingle(newValue);
+                    ((CircleShape2D)MagnetSphere.Shape).Radius = MagnetStrength;
                     break;
                 case resources.UpgradeProperty.Speed:
                     Speed = Convert.ToSingle(newValue);
