@@ -21,12 +21,12 @@ public partial class Coin : Area2D
 
     public override void _Ready()
     {
-        CoinSprite.Frame = (int)Type switch 
+        CoinSprite.Frame = Type switch 
         {
-            (int)CoinType.Bronze => 0,
-            (int)CoinType.Jade => 1,
-            (int)CoinType.Diamond => 2,
-            (int)CoinType.Sapphire => 3,
+            CoinType.Bronze => 0,
+            CoinType.Jade => 1,
+            CoinType.Diamond => 2,
+            CoinType.Sapphire => 3,
             _ => 0
         };
 
@@ -43,12 +43,12 @@ public partial class Coin : Area2D
 
     private int GetCoinValue()
     {
-        return (int)Type switch 
+        return Type switch 
         {
-            (int)CoinType.Bronze => 1,
-            (int)CoinType.Jade => 3,
-            (int)CoinType.Diamond => 5,
-            (int)CoinType.Sapphire => 10,
+            CoinType.Bronze => 1,
+            CoinType.Jade => 3,
+            CoinType.Diamond => 5,
+            CoinType.Sapphire => 10,
             _ => 0
         };
     }
