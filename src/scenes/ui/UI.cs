@@ -64,12 +64,11 @@ public partial class UI : CanvasLayer
 		
 		ControllerPrompt.AttachTo(RestartButton, "a");
 		ControllerPrompt.AttachTo(WonRestartButton, "a");
-		var controllerPrompts = ((string[])["x", "y", "b"]);
+		string[] controllerPrompts = ["x", "y", "b"];
 		var upgradePanels = UpgradePanels;
 		for (int i = 0; i < upgradePanels.Length; i++)
 		{
-			var upgradePanel = upgradePanels[i];
-			upgradePanel.AddControllerPrompt(controllerPrompts[i]);
+			upgradePanels[i].AddControllerPrompt(controllerPrompts[i]);
 		}
 		
 		// Custom signal listeners
@@ -86,20 +85,19 @@ public partial class UI : CanvasLayer
 		LevelUpAudio.Play();
 		GetTree().Paused = true;
 
-		var zeroRarityPanelCount = 0;
+		var raritySum = 0;
 		foreach (var panel in UpgradePanels)
 		{
 			panel.RollPower();
-			zeroRarityPanelCount += (int)panel.Rarity;
+			raritySum += (int)panel.Rarity;
 		}
 
 		// If every card rolled the lowest rarity,
 		// make sure at least one card shows uncommon.
-		if (zeroRarityPanelCount == 0)
+		if (raritySum == 0)
 		{
 			int guaranteedIndex = (int)(GD.Randi() % (uint)UpgradePanels.Length);
-			var panel = UpgradePanels[guaranteedIndex];
-			panel.SetRarity(UpgradePanel.UpgradeRarity.Uncommon);
+			UpgradePanels[guaranteedIndex].SetRarity(UpgradePanel.UpgradeRarity.Uncommon);
 		}
 
 		var upgrades = PossibleUpgrades.Duplicate();
