@@ -19,7 +19,7 @@ public partial class UpgradePanel : TextureRect
     private Label Title => GetNode<Label>("%Title");
     private Label Description => GetNode<Label>("%Description");
     private TextureRect Icon => GetNode<TextureRect>("%Icon");
-    private Label Power => GetNode<Label>("%StatName");
+    private Label StatName => GetNode<Label>("%StatName");
     private Label BeforeValue => GetNode<Label>("%BeforeValue");
     private Label AfterValue => GetNode<Label>("%AfterValue");
     private Button UpgradeButton => GetNode<Button>("%UpgradeButton");
@@ -29,7 +29,7 @@ public partial class UpgradePanel : TextureRect
 
     public static UpgradeRarity FromIndex(int index)
     {
-        return index < 0 || index > 3 ? UpgradeRarity.Common : (UpgradeRarity)index;
+        return index < 0 || index > (int)UpgradeRarity.Epic ? UpgradeRarity.Common : (UpgradeRarity)index;
     }
     
     public void SetRarity(UpgradeRarity rarity)
@@ -62,7 +62,7 @@ public partial class UpgradePanel : TextureRect
         Title.Text = upgradeData.Title;
         Description.Text = upgradeData.Description;
         Icon.Texture = upgradeData.Icon;
-        Power.Text = upgradeData.StatName;
+        StatName.Text = upgradeData.StatName;
         _upgradedProperty = upgradeData.Property;
         _upgradedValue = upgradedPlayer.GetProperty(upgradeData.Property) + upgradeData.DefaultIncrease * (((int)Rarity) + 1);
         BeforeValue.Text = FormatValue(upgradedPlayer.GetProperty(upgradeData.Property));
