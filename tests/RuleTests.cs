@@ -10,7 +10,7 @@ using Godot.Bridge;
 using Xunit;
 using static AutoPewPew.scenes.ui.UpgradePanel;
 
-// The rules and branches that the jobs rest on.
+// The rules and branches that the gameplay rests on.
 public class RuleTests
 {
     private readonly Host _host = new(2);

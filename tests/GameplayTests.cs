@@ -12,8 +12,8 @@ using Godot;
 using Godot.Bridge;
 using Xunit;
 
-// One test a job of DESIGN.md, each played as the host plays it.
-public class JobTests
+// One test for each thing the game does, each played as the host plays it.
+public class GameplayTests
 {
     private readonly Host _host = new(2);
     private Player Player => _host.One<Player>();
